@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.Serialization;
 using System.Web;
-using Jaldeza.Common.Contracts;
 
 namespace Jaldeza.Common.Services.Exceptions
 {
