@@ -13,9 +13,9 @@ namespace Jaldeza.Common.Serializers
 
         public virtual string Serialize<T>(T input, IDictionary<string, object> additionalInfo = null) where T : class
         {
-            // No null guard here, unlike the JSON serializer; the XmlSerializer for T is built on
-            // every call.
-            var serializer = new System.Xml.Serialization.XmlSerializer(typeof(T));
+            // No null guard here, unlike the JSON serializer; the XmlSerializer for the input's own
+            // type (T for null) is built on every call, since the clients pass bodies as object.
+            var serializer = new System.Xml.Serialization.XmlSerializer(input == null ? typeof(T) : input.GetType());
             
             using (var memoryStream = new MemoryStream())
             {
