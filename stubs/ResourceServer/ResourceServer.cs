@@ -100,7 +100,10 @@ namespace Stubs
             var stored = new List<string>();
             foreach (var part in content.ReadAsMultipartAsync().Result.Contents)
             {
+                // As a form handler does, only named form-data parts count.
                 var disposition = part.Headers.ContentDisposition;
+                if (disposition == null || disposition.DispositionType != "form-data" || disposition.Name == null)
+                    continue;
                 var partKey = key + "/" + (disposition.FileName ?? disposition.Name).Trim('"');
                 var type = part.Headers.ContentType;
                 resources[partKey] = new Entry

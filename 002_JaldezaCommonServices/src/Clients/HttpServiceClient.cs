@@ -847,9 +847,9 @@ namespace Jaldeza.Common.Services.Clients
                             // missing or locked path throws here, and nothing is sent.
                             var streamContent = new ByteArrayContent(System.IO.File.ReadAllBytes(fileName));
                             // Only the file name travels; the directory is stripped, so
-                            // "C:\\tmp\\a.txt" is sent as "a.txt". The part is marked "attachment"
-                            // and is added without a form field name.
-                            streamContent.Headers.ContentDisposition = new ContentDispositionHeaderValue("attachment") { FileName = System.IO.Path.GetFileName(fileName) };
+                            // "C:\\tmp\\a.txt" is sent as "a.txt". The part is a form-data file
+                            // field named "files", after the parameter.
+                            streamContent.Headers.ContentDisposition = new ContentDispositionHeaderValue("form-data") { Name = "\"files\"", FileName = System.IO.Path.GetFileName(fileName) };
                             formContent.Add(streamContent);
                         }
                     }
@@ -887,7 +887,7 @@ namespace Jaldeza.Common.Services.Clients
                         foreach (var fileName in files)
                         {
                             var streamContent = new ByteArrayContent(System.IO.File.ReadAllBytes(fileName));
-                            streamContent.Headers.ContentDisposition = new ContentDispositionHeaderValue("attachment") { FileName = System.IO.Path.GetFileName(fileName) };
+                            streamContent.Headers.ContentDisposition = new ContentDispositionHeaderValue("form-data") { Name = "\"files\"", FileName = System.IO.Path.GetFileName(fileName) };
                             formContent.Add(streamContent);
                         }
                     }
