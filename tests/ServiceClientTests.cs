@@ -84,6 +84,29 @@ namespace Jaldeza.Tests
             AssertRecord("Ann Lee", client.Get<Record>(baseAddress + "search", query));
         }
 
+        // Stands for a UI or classic web request thread that is blocked in a call: what is posted
+        // to it never runs.
+        private class BlockedContext : SynchronizationContext
+        {
+            public override void Post(SendOrPostCallback d, object state) { }
+        }
+
+        [Fact]
+        public void Get_BlockingOnThreadWithSynchronizationContext_Returns()
+        {
+            client.Put(baseAddress + "context/", 1, NewRecord("Kim"));
+            Record got = null;
+            var caller = new Thread(() =>
+            {
+                SynchronizationContext.SetSynchronizationContext(new BlockedContext());
+                got = client.Get<Record>(baseAddress + "context/", 1);
+            }) { IsBackground = true };
+            caller.Start();
+
+            Assert.True(caller.Join(TimeSpan.FromSeconds(10)), "the blocking Get deadlocked");
+            AssertRecord("Kim", got);
+        }
+
         [Fact]
         public async Task Post_ObjectWithoutAndWithResult()
         {

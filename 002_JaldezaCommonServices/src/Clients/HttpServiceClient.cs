@@ -742,12 +742,12 @@ namespace Jaldeza.Common.Services.Clients
             // connection settings carry over between requests.
             using (var client = new HttpClient())
             {
-                using (var response = await client.GetAsync(resourceUri, cancellationToken))
+                using (var response = await client.GetAsync(resourceUri, cancellationToken).ConfigureAwait(false))
                 {
                     // The body is read before the status check so a failure can carry the server's
                     // response text in the exception. This read is not given the cancellation
                     // token.
-                    var responseContent = await response.Content.ReadAsStringAsync();
+                    var responseContent = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
                     if (response.IsSuccessStatusCode)
                     {
                         // The whole success body goes to the serializer as text. An empty body, as
@@ -776,7 +776,7 @@ namespace Jaldeza.Common.Services.Clients
                 // MediaType. Changing the serializer changes both the body and its Content-Type.
                 using (var content = new StringContent(Serializer.Serialize(objectToPost), System.Text.Encoding.UTF8, Serializer.MediaType))
                 {
-                    using (var response = await client.PostAsync(resourceUri, content, cancellationToken))
+                    using (var response = await client.PostAsync(resourceUri, content, cancellationToken).ConfigureAwait(false))
                     {
                         // The result-less variants use EnsureSuccessStatusCode, so a failure
                         // raises HttpRequestException without the response body. They do not raise
@@ -797,9 +797,9 @@ namespace Jaldeza.Common.Services.Clients
             {
                 using (var content = new StringContent(Serializer.Serialize(objectToPost), System.Text.Encoding.UTF8, Serializer.MediaType))
                 {
-                    using (var response = await client.PostAsync(resourceUri, content, cancellationToken))
+                    using (var response = await client.PostAsync(resourceUri, content, cancellationToken).ConfigureAwait(false))
                     {
-                        var responseContent = await response.Content.ReadAsStringAsync();
+                        var responseContent = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
                         if (response.IsSuccessStatusCode)
                         {
                             return Serializer.Deserialize<T>(responseContent);
@@ -857,7 +857,7 @@ namespace Jaldeza.Common.Services.Clients
                     // The multipart body is sent with a boundary chosen by
                     // MultipartFormDataContent. Disposing formContent afterwards also disposes
                     // every part added to it.
-                    using (var response = await client.PostAsync(resourceUri, formContent, cancellationToken))
+                    using (var response = await client.PostAsync(resourceUri, formContent, cancellationToken).ConfigureAwait(false))
                     {
                         response.EnsureSuccessStatusCode();
                     }
@@ -892,11 +892,11 @@ namespace Jaldeza.Common.Services.Clients
                         }
                     }
 
-                    using (var response = await client.PostAsync(resourceUri, formContent, cancellationToken))
+                    using (var response = await client.PostAsync(resourceUri, formContent, cancellationToken).ConfigureAwait(false))
                     {
                         // The body is read before the status is checked so a failure carries the
                         // response text.
-                        var responseContent = await response.Content.ReadAsStringAsync();
+                        var responseContent = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
                         if (response.IsSuccessStatusCode)
                         {
                             return Serializer.Deserialize<T>(responseContent);
@@ -919,7 +919,7 @@ namespace Jaldeza.Common.Services.Clients
             {
                 using (var content = new StringContent(Serializer.Serialize(objectToPut), System.Text.Encoding.UTF8, Serializer.MediaType))
                 {
-                    using (var response = await client.PutAsync(resourceUri, content, cancellationToken))
+                    using (var response = await client.PutAsync(resourceUri, content, cancellationToken).ConfigureAwait(false))
                     {
                         // Like the other result-less variants, this raises HttpRequestException
                         // without the body on failure.
@@ -938,11 +938,11 @@ namespace Jaldeza.Common.Services.Clients
             {
                 using (var content = new StringContent(Serializer.Serialize(objectToPut), System.Text.Encoding.UTF8, Serializer.MediaType))
                 {
-                    using (var response = await client.PutAsync(resourceUri, content, cancellationToken))
+                    using (var response = await client.PutAsync(resourceUri, content, cancellationToken).ConfigureAwait(false))
                     {
                         // The body is read before the status check so a failed PUT reports the
                         // server's text in the exception.
-                        var responseContent = await response.Content.ReadAsStringAsync();
+                        var responseContent = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
                         if (response.IsSuccessStatusCode)
                         {
                             return Serializer.Deserialize<T>(responseContent);
@@ -962,7 +962,7 @@ namespace Jaldeza.Common.Services.Clients
 
             using (var client = new HttpClient())
             {
-                using (var response = await client.DeleteAsync(resourceUri, cancellationToken))
+                using (var response = await client.DeleteAsync(resourceUri, cancellationToken).ConfigureAwait(false))
                 {
                     // Only the status is examined; any response body is ignored and discarded when
                     // the response is disposed.
@@ -977,11 +977,11 @@ namespace Jaldeza.Common.Services.Clients
 
             using (var client = new HttpClient())
             {
-                using (var response = await client.DeleteAsync(resourceUri, cancellationToken))
+                using (var response = await client.DeleteAsync(resourceUri, cancellationToken).ConfigureAwait(false))
                 {
                     // The body is read before the status check so a failure can include it, and a
                     // success can deserialize it.
-                    var responseContent = await response.Content.ReadAsStringAsync();
+                    var responseContent = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
                     if (response.IsSuccessStatusCode)
                     {
                         return Serializer.Deserialize<T>(responseContent);
