@@ -845,12 +845,12 @@ namespace Jaldeza.Common.Services.Clients
                         {
                             // Each file is read fully into memory before the request starts. A
                             // missing or locked path throws here, and nothing is sent.
-                            var streamContent = new ByteArrayContent(System.IO.File.ReadAllBytes(fileName));
+                            var fileContent = new ByteArrayContent(System.IO.File.ReadAllBytes(fileName));
                             // Only the file name travels; the directory is stripped, so
                             // "C:\\tmp\\a.txt" is sent as "a.txt". The part is a form-data file
                             // field named "files", after the parameter.
-                            streamContent.Headers.ContentDisposition = new ContentDispositionHeaderValue("form-data") { Name = "\"files\"", FileName = System.IO.Path.GetFileName(fileName) };
-                            formContent.Add(streamContent);
+                            fileContent.Headers.ContentDisposition = new ContentDispositionHeaderValue("form-data") { Name = "\"files\"", FileName = System.IO.Path.GetFileName(fileName) };
+                            formContent.Add(fileContent);
                         }
                     }
 
@@ -886,9 +886,9 @@ namespace Jaldeza.Common.Services.Clients
                     {
                         foreach (var fileName in files)
                         {
-                            var streamContent = new ByteArrayContent(System.IO.File.ReadAllBytes(fileName));
-                            streamContent.Headers.ContentDisposition = new ContentDispositionHeaderValue("form-data") { Name = "\"files\"", FileName = System.IO.Path.GetFileName(fileName) };
-                            formContent.Add(streamContent);
+                            var fileContent = new ByteArrayContent(System.IO.File.ReadAllBytes(fileName));
+                            fileContent.Headers.ContentDisposition = new ContentDispositionHeaderValue("form-data") { Name = "\"files\"", FileName = System.IO.Path.GetFileName(fileName) };
+                            formContent.Add(fileContent);
                         }
                     }
 
